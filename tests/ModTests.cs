@@ -63,6 +63,19 @@ namespace DisableSocialInteractions.Tests
         }
 
         [Fact]
+        public void TheSettingsPageAndTheLogReadAsEnglishText()
+        {
+            Assert.Equal("Disable Social Interactions", mod.SettingsCategory());
+            ModsConfig.BiotechActive = ModsConfig.IdeologyActive = true;
+            Assert.DoesNotContain("DisableSocialInteractions.", DrawPage());
+
+            Settings.enableDebugLogging = true;
+            string log = Output(() => alice.interactions.TryInteractWith(bob, chitchat));
+            Assert.Contains("Blocked Chitchat", log);
+            Assert.DoesNotContain("DisableSocialInteractions.", log);
+        }
+
+        [Fact]
         public void LoadingTheModRegistersItsSettingsAsInstance()
         {
             Assert.Same(mod.GetSettings<DisableSocialInteractionsSettings>(), Settings);
