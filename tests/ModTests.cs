@@ -139,6 +139,7 @@ namespace DisableSocialInteractions.Tests
             new DisableSocialInteractionsMod(new ModContentPack(ModRoot));
             Assert.False(Settings.disableChitchat);
             Assert.True(Settings.disableDeepTalk);
+            Directory.Delete(Mod.ConfigFolder, true);
         }
 
         [Fact]
