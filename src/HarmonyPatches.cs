@@ -59,14 +59,20 @@ namespace DisableSocialInteractions
                 }
 
                 // 补丁 2: InteractionWorker.RandomSelectionWeight - 设置权重为0，阻止被选中
-                var randomSelectionMethod = typeof(InteractionWorker).GetMethod("RandomSelectionWeight");
+                // A worker that overrides RandomSelectionWeight does not run the base method, so
+                // each override, in the game or another mod, is patched as well.
                 var randomSelectionPostfix = typeof(Patch_RandomSelectionWeight).GetMethod("Postfix");
-                if (randomSelectionMethod != null && randomSelectionPostfix != null)
+                foreach (var randomSelectionMethod in AccessTools.AllTypes()
+                    .Where(type => typeof(InteractionWorker).IsAssignableFrom(type))
+                    .Select(type => type.GetMethod("RandomSelectionWeight", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)))
                 {
-                    harmony.Patch(
-                        original: randomSelectionMethod,
-                        postfix: new HarmonyMethod(randomSelectionPostfix)
-                    );
+                    if (randomSelectionMethod != null && randomSelectionPostfix != null)
+                    {
+                        harmony.Patch(
+                            original: randomSelectionMethod,
+                            postfix: new HarmonyMethod(randomSelectionPostfix)
+                        );
+                    }
                 }
 
                 // 补丁 3: Pawn_InteractionsTracker.TryInteractRandomly - 禁止随机互动

@@ -155,11 +155,18 @@ namespace DisableSocialInteractions.Tests
             Assert.Contains("Alice -> Bob: Nuzzle", log);
         }
 
+        private class OverridingWorker : InteractionWorker
+        {
+            public override float RandomSelectionWeight(Pawn initiator, Pawn recipient) => 2f;
+        }
+
         [Fact]
         public void OnlySwitchedOffInteractionsWeighZero()
         {
             Assert.Equal(0f, chitchat.Worker.RandomSelectionWeight(alice, bob));
             Assert.Equal(1f, nuzzle.Worker.RandomSelectionWeight(alice, bob));
+            InteractionWorker overriding = new OverridingWorker { interaction = chitchat };
+            Assert.Equal(0f, overriding.RandomSelectionWeight(alice, bob));
         }
 
         [Fact]
