@@ -45,22 +45,27 @@ namespace DisableSocialInteractions
             try
             {
                 // 补丁 1: InteractionWorker.Interacted - 阻止交互执行，保留关系变化
-                var interactedMethod = typeof(InteractionWorker).GetMethod("Interacted");
+                // A worker that overrides Interacted does not run the base method, so each
+                // override, in the game or another mod, is patched as well.
                 var interactedPrefix = typeof(Patch_Interacted).GetMethod("Prefix");
                 // If a target or patch method is not found, that patch is skipped without a
                 // message. The same holds for the checks below, and the other patches are still
                 // applied.
-                if (interactedMethod != null && interactedPrefix != null)
+                foreach (var interactedMethod in AccessTools.AllTypes()
+                    .Where(type => typeof(InteractionWorker).IsAssignableFrom(type))
+                    .Select(type => type.GetMethod("Interacted", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)))
                 {
-                    harmony.Patch(
-                        original: interactedMethod,
-                        prefix: new HarmonyMethod(interactedPrefix)
-                    );
+                    if (interactedMethod != null && interactedPrefix != null)
+                    {
+                        harmony.Patch(
+                            original: interactedMethod,
+                            prefix: new HarmonyMethod(interactedPrefix)
+                        );
+                    }
                 }
 
                 // 补丁 2: InteractionWorker.RandomSelectionWeight - 设置权重为0，阻止被选中
-                // A worker that overrides RandomSelectionWeight does not run the base method, so
-                // each override, in the game or another mod, is patched as well.
+                // Overrides of RandomSelectionWeight are patched in the same way.
                 var randomSelectionPostfix = typeof(Patch_RandomSelectionWeight).GetMethod("Postfix");
                 foreach (var randomSelectionMethod in AccessTools.AllTypes()
                     .Where(type => typeof(InteractionWorker).IsAssignableFrom(type))

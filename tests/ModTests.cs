@@ -62,6 +62,13 @@ namespace DisableSocialInteractions.Tests
             return Output(() => mod.DoSettingsWindowContents(new Rect(0, 0, 800, 600)));
         }
 
+        private class OverridingWorker : InteractionWorker
+        {
+            public override float RandomSelectionWeight(Pawn initiator, Pawn recipient) => 2f;
+
+            public override void Interacted(Pawn initiator, Pawn recipient) => Log.Message("overridden " + interaction.defName);
+        }
+
         [Fact]
         public void TheSettingsPageAndTheLogReadAsEnglishText()
         {
@@ -149,15 +156,11 @@ namespace DisableSocialInteractions.Tests
             {
                 Assert.False(alice.interactions.TryInteractWith(bob, chitchat));
                 chitchat.Worker.Interacted(alice, bob);
+                new OverridingWorker { interaction = chitchat }.Interacted(alice, bob);
                 Assert.True(alice.interactions.TryInteractWith(bob, nuzzle));
             });
             Assert.DoesNotContain("Chitchat", log);
             Assert.Contains("Alice -> Bob: Nuzzle", log);
-        }
-
-        private class OverridingWorker : InteractionWorker
-        {
-            public override float RandomSelectionWeight(Pawn initiator, Pawn recipient) => 2f;
         }
 
         [Fact]
