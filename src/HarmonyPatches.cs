@@ -45,14 +45,15 @@ namespace DisableSocialInteractions
             try
             {
                 // 补丁 1: InteractionWorker.Interacted - 阻止交互执行，保留关系变化
-                // A worker that overrides Interacted does not run the base method, so each
-                // override, in the game or another mod, is patched as well.
+                // A worker that overrides Interacted or RandomSelectionWeight does not run the base
+                // method, so each override, in the game or another mod, is patched as well.
+                var workerTypes = AccessTools.AllTypes()
+                    .Where(type => typeof(InteractionWorker).IsAssignableFrom(type)).ToList();
                 var interactedPrefix = typeof(Patch_Interacted).GetMethod("Prefix");
                 // If a target or patch method is not found, that patch is skipped without a
                 // message. The same holds for the checks below, and the other patches are still
                 // applied.
-                foreach (var interactedMethod in AccessTools.AllTypes()
-                    .Where(type => typeof(InteractionWorker).IsAssignableFrom(type))
+                foreach (var interactedMethod in workerTypes
                     .Select(type => type.GetMethod("Interacted", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)))
                 {
                     if (interactedMethod != null && interactedPrefix != null)
@@ -65,10 +66,8 @@ namespace DisableSocialInteractions
                 }
 
                 // 补丁 2: InteractionWorker.RandomSelectionWeight - 设置权重为0，阻止被选中
-                // Overrides of RandomSelectionWeight are patched in the same way.
                 var randomSelectionPostfix = typeof(Patch_RandomSelectionWeight).GetMethod("Postfix");
-                foreach (var randomSelectionMethod in AccessTools.AllTypes()
-                    .Where(type => typeof(InteractionWorker).IsAssignableFrom(type))
+                foreach (var randomSelectionMethod in workerTypes
                     .Select(type => type.GetMethod("RandomSelectionWeight", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)))
                 {
                     if (randomSelectionMethod != null && randomSelectionPostfix != null)
