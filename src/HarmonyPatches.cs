@@ -113,8 +113,7 @@ namespace DisableSocialInteractions
                 }
 
                 patchesApplied = true;
-                string successMsg = "DisableSocialInteractions.LogPatchSuccess".Translate().ToString();
-                Log.Message(successMsg + " " + (DisableSocialInteractionsSettings.Instance != null).ToString());
+                Log.Message("DisableSocialInteractions.LogPatchSuccess".Translate() + " " + (DisableSocialInteractionsSettings.Instance != null));
             }
             catch (Exception ex)
             {
@@ -280,8 +279,7 @@ namespace DisableSocialInteractions
                     if (settings?.enableDebugLogging ?? false)
                     {
                         // The prefix does not take the recipient, so the log uses fixed labels.
-                        string targetLabel = "unknown target";
-                        Log.Message("DisableSocialInteractions.LogBlockedInteraction".Translate("->", targetLabel, intDef.defName));
+                        Log.Message("DisableSocialInteractions.LogBlockedInteraction".Translate("->", "unknown target", intDef.defName));
                     }
                     __result = false;
                     return false;
